@@ -1365,7 +1365,7 @@ namespace DentalScanner
             {
                 ValueType scanWizardPositionInViewerOld = m_scanWizardPositionInViewer;
                 m_scanWizardPositionInViewer = value;
-                OnscanWizardPositionInViewerChanged(scanWizardPositionInViewerOld, value);
+                OnscanWizardPositionInViewerChanged(value, scanWizardPositionInViewerOld);
             }
         }
         public virtual void OnViewerDrawObjectsBefore()
@@ -1489,6 +1489,10 @@ namespace DentalScanner
             get
             {
                 return m_Viewer;
+            }
+            set
+            {
+                m_Viewer = value;
             }
         }
         public virtual void ApplyCutToPointCloud(ViewerObject vo)

@@ -1,16 +1,29 @@
+using System.Windows.Forms;
+using Microsoft.Win32;
+
 using DentalBaseDotNet;
 using DentalConfig;
 
-namespace DentalScanner;
-
-public class DentalScannerSettingsProviderBase : ApplicationSettingsProviderBase
+namespace DentalScanner
 {
-	public bool DentalScanner_SaveMemoryForMeshing;
+    /// <summary>
+    /// Scanner settings with defaults that depend on the platform.
+    /// </summary>
+    public class DentalScannerSettingsProviderBase : ApplicationSettingsProviderBase
+    {
+        public DentalScannerSettingsProviderBase()
+            : base()
+        {
+            // On a 32-bit process the address space is small, so saving memory during meshing is
+            // on by default.
+            var b = !ConfigBase.Is64Bit;
 
-	public DentalScannerSettingsProviderBase()
-	{
-		// Defaults to true only when not running as a 64-bit process, and false otherwise.
-		int dentalScanner_SaveMemoryForMeshing = ((!ConfigBase.Is64Bit) ? 1 : 0);
-		DentalScanner_SaveMemoryForMeshing = dentalScanner_SaveMemoryForMeshing != 0;
-	}
+            DentalScanner_SaveMemoryForMeshing = b;
+
+        }
+
+        public bool DentalScanner_SaveMemoryForMeshing;
+
+
+    }
 }

@@ -1,36 +1,51 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using DentalBaseDotNet;
-using DentalConfig;
-using exoScanManager.Model;
 
-namespace DentalScanner;
-
-/// <summary>
-/// A selection made on a scanned object. When PolygonVertices is null it stands for the whole
-/// object rather than a polygon.
-/// </summary>
-public class PolygonSelection
+namespace DentalScanner
 {
-	public List<PolygonSelectionClick> PolygonVertices;
-
-	public Vec3 Normal;
-
-	public bool Include;
-
-	public bool NeedsInversion;
-
-	public bool IsEntireObjectSelection => PolygonVertices == null;
-
-	public PolygonSelection(List<PolygonSelectionClick> vertices)
-	{
-		PolygonVertices = vertices;
-	}
-
 	/// <summary>
-	/// Leaves PolygonVertices null, so this makes an entire-object selection.
+	/// Holds information about a 3-D polygon selection.
 	/// </summary>
-	public PolygonSelection()
+	public class PolygonSelection
 	{
+		/// <summary>
+		/// List of polygon vertices, with points.
+		/// </summary>
+		public List<PolygonSelectionClick> PolygonVertices;
+		/// <summary>
+		/// Polygon normal.
+		/// </summary>
+		public Vec3 Normal;
+		/// <summary>
+		/// Whether the polygon is selected (for clipping).
+		/// </summary>
+		public bool Include;
+		/// <summary>
+		/// If true, this object will clip all
+		/// </summary>
+		public bool NeedsInversion;
+
+	    /// <summary>
+	    /// Vertices are null when the whole object is selected, and the parameterless constructor
+	    /// leaves them that way.
+	    /// </summary>
+	    public bool IsEntireObjectSelection => PolygonVertices == null;
+
+	    /// <summary>
+		/// Creates a polygon selection with given set of vertices.
+		/// </summary>
+		/// <param name="vertices"></param>
+		public PolygonSelection(List<PolygonSelectionClick> vertices)
+		{
+			// The list is kept as given, not copied, so later changes by the caller show up here.
+			PolygonVertices = vertices;
+		}
+
+		/// <summary>
+		/// Empty CTor.
+		/// </summary>
+		public PolygonSelection()
+		{
+		}
 	}
 }

@@ -1,50 +1,44 @@
-using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using DentalConfig;
 
-namespace DentalScanner;
-
-public class PolygonSelectionGroup
+namespace DentalScanner
 {
-	public List<PolygonSelection> _selections;
+    /// <summary>
+    /// Represents a group of selections, that can be added via CTRL key.
+    /// </summary>
+    public class PolygonSelectionGroup
+    {
+        public List<PolygonSelection> _selections;
+        /// <summary>
+        /// Returns a copy, so callers cannot change the group through it. It returns an empty list
+        /// rather than null.
+        /// </summary>
+        public List<PolygonSelection> Selections
+        {
+            get
+            {
+                var selections = _selections;
+                return selections==null?new List<PolygonSelection>():new List<PolygonSelection>(selections);
+            }
+        }
 
-	/// <summary>
-	/// Returns a new copy on every call and never null, so changes to the result do not reach the
-	/// group.
-	/// </summary>
-	public List<PolygonSelection> Selections
-	{
-		get
-		{
-			List<PolygonSelection> selections = _selections;
-			if (selections == null)
-			{
-				return new List<PolygonSelection>();
-			}
-			return new List<PolygonSelection>(selections);
-		}
-	}
+        public PolygonSelectionGroup(PolygonSelection selection)
+        {
+            _selections = new List<PolygonSelection>();
+            _selections.Add(selection);
+        }
 
-	public PolygonSelectionGroup(PolygonSelection selection)
-	{
-		List<PolygonSelection> list = new List<PolygonSelection>();
-		_selections = list;
-		list.Add(selection);
-		GC.KeepAlive(this);
-	}
+        public PolygonSelectionGroup()
+        {
+            _selections = new List<PolygonSelection>();
+        }
 
-	public PolygonSelectionGroup()
-	{
-		_selections = new List<PolygonSelection>();
-	}
-
-	/// <summary>
-	/// Copies the list, so later changes to the caller's list do not reach the group. A null list
-	/// throws.
-	/// </summary>
-	public PolygonSelectionGroup(List<PolygonSelection> selections)
-	{
-		_selections = new List<PolygonSelection>(selections);
-	}
+        /// <summary>
+        /// Copies the caller's list, so later changes to that list do not reach the group. A null
+        /// list throws.
+        /// </summary>
+        public PolygonSelectionGroup(List<PolygonSelection> selections)
+        {
+            _selections = new List<PolygonSelection>(selections);
+        }
+    }
 }

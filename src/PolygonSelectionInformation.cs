@@ -1,137 +1,141 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Runtime.CompilerServices;
-using DentalBaseDotNet;
-using DentalConfig;
 
-namespace DentalScanner;
-
-/// <summary>
-/// Undo/redo history of selection groups. Entries 0.._posFinal are applied, and later entries can
-/// be redone. -1 means nothing is applied.
-/// </summary>
-public class PolygonSelectionInformation
+namespace DentalScanner
 {
-	private List<PolygonSelectionGroup> _finalSelections;
+    /// <summary>
+    /// Manages a series of polygon selections performed by the user.<br/>
+    /// Supports undo/redo.
+    /// </summary>
+    public class PolygonSelectionInformation
+    {
+        /// <summary>
+        /// History of selection groups. Only entries 0 to _posFinal are active, and the entries
+        /// after it are kept for Redo.
+        /// </summary>
+        private List<PolygonSelectionGroup> _finalSelections;
 
-	private int _posFinal;
+        /// <summary>
+        /// Index of the current group, with -1 meaning no active selection. It stays between -1 and
+        /// Count - 1.
+        /// </summary>
+        int _posFinal;
 
-	public PolygonSelectionInformation()
-	{
-		_finalSelections = new List<PolygonSelectionGroup>();
-		_posFinal = -1;
-	}
+        public PolygonSelectionInformation()
+        {
+            _finalSelections = new List<PolygonSelectionGroup>();
+            _posFinal = -1;
+        }
 
-	/// <summary>
-	/// Adds after the current position and drops every redoable entry. For example, with 5 entries
-	/// and pos 1, pos becomes 2, the list grows to 6, and 3 entries are removed from index 3,
-	/// leaving 3.
-	/// </summary>
-	public void AddPolygonSelection(List<PolygonSelection> psList)
-	{
-		_posFinal++;
-		List<PolygonSelectionGroup> finalSelections = _finalSelections;
-		PolygonSelectionGroup item = new PolygonSelectionGroup(psList);
-		finalSelections.Insert(_posFinal, item);
-		int num = _posFinal + 1;
-		if (_finalSelections.Count > num)
-		{
-			List<PolygonSelectionGroup> finalSelections2 = _finalSelections;
-			int posFinal = _posFinal;
-			int count = finalSelections2.Count;
-			finalSelections2.RemoveRange(num, count - posFinal - 1);
-		}
-		GC.KeepAlive(this);
-	}
+        /// <summary>
+        /// Adds after the current position and drops every redoable entry. For example, with 5 entries
+        /// and pos 1, pos becomes 2, the list grows to 6, and 3 entries are removed from index 3,
+        /// leaving 3.
+        /// </summary>
+        public void AddPolygonSelection(List<PolygonSelection> psList)
+        {
+            _posFinal++;
 
-	public void AddPolygonSelection(PolygonSelection ps)
-	{
-		List<PolygonSelection> list = new List<PolygonSelection>();
-		list.Add(ps);
-		AddPolygonSelection(list);
-	}
+            _finalSelections.Insert(_posFinal, new PolygonSelectionGroup(psList));
+            
+            // The position has already been advanced, so everything from the next index on is
+            // stale redo history.
+            var oldEndIdx = _posFinal + 1;
 
-	public PolygonSelectionGroup GetCurrent()
-	{
-		if (_posFinal == -1)
-		{
-			return null;
-		}
-		int num;
-		int posFinal = _posFinal;
-		num = posFinal + 1;
-		if (_finalSelections.Count > num)
-		{
-			PolygonSelectionGroup result = _finalSelections[num];
-			GC.KeepAlive(this);
-			return result;
-		}
-		PolygonSelectionGroup result2 = _finalSelections[posFinal];
-		GC.KeepAlive(this);
-		return result2;
-	}
+            if (_finalSelections.Count > oldEndIdx)
+            {
+                _finalSelections.RemoveRange(oldEndIdx, _finalSelections.Count - _posFinal - 1);
+            }
+        }
 
-	public void Undo()
-	{
-		// Stops at -1, so extra undos do nothing.
-		_posFinal = Math.Max(-1, _posFinal - 1);
-		GC.KeepAlive(this);
-	}
+        /// <summary>
+        /// Wraps a single selection as a one-element group, so it is one undo step.
+        /// </summary>
+        public void AddPolygonSelection(PolygonSelection ps)
+        {
+            var lst = new List<PolygonSelection>();
+            lst.Add(ps);
 
-	/// <summary>
-	/// Stops at the last entry and does nothing on an empty history.
-	/// </summary>
-	public void Redo()
-	{
-		if (_finalSelections.Count > 0)
-		{
-			int num;
-			int num2 = _posFinal + 1;
-			num = _finalSelections.Count - 1;
-			_posFinal = Math.Min(num, num2);
-		}
-		GC.KeepAlive(this);
-	}
+            AddPolygonSelection(lst);
+        }
 
-	[Obsolete]
-	public List<PolygonSelection> GetPolygonSelections()
-	{
-		if (_posFinal > -1)
-		{
-			List<PolygonSelection> list = new List<PolygonSelection>();
-			foreach (PolygonSelectionGroup item in _finalSelections.GetRange(0, _posFinal + 1))
-			{
-				if (item.Selections != null)
-				{
-					list.AddRange(item.Selections);
-				}
-			}
-			GC.KeepAlive(this);
-			return list;
-		}
-		return new List<PolygonSelection>();
-	}
 
-	/// <summary>
-	/// Only the applied groups, as a new list. It is empty when nothing is applied.
-	/// </summary>
-	public List<PolygonSelectionGroup> GetPolygonSelectionGroups()
-	{
-		int posFinal = _posFinal;
-		if (posFinal > -1)
-		{
-			List<PolygonSelectionGroup> result = _finalSelections.GetRange(0, posFinal + 1);
-			GC.KeepAlive(this);
-			return result;
-		}
-		return new List<PolygonSelectionGroup>();
-	}
+        public PolygonSelectionGroup GetCurrent()
+        {
+            if (_posFinal == -1)
+            {
+                return null;
+            }
 
-	public void Reset()
-	{
-		_posFinal = -1;
-		_finalSelections.Clear();
-		GC.KeepAlive(this);
-	}
+            return _finalSelections[_posFinal];
+        }
+
+        /// <summary>
+        /// Undo only moves the position and keeps the entries, so Redo can restore them. It stops
+        /// at -1, which means nothing is selected.
+        /// </summary>
+        public void Undo()
+        {
+            _posFinal = Math.Max(-1, _posFinal - 1);
+        }
+
+        /// <summary>
+        /// Moves forward only over entries kept by Undo, never past the last one. It does nothing
+        /// on an empty history.
+        /// </summary>
+        public void Redo()
+        {
+            if (_finalSelections.Count > 0)
+            {
+                _posFinal = Math.Min(_finalSelections.Count - 1, _posFinal + 1);
+            }
+        }
+
+        [Obsolete]
+        public List<PolygonSelection> GetPolygonSelections()
+        {
+            // A position of -1 means nothing is selected or everything was undone, so the result
+            // is empty rather than null.
+            if (_posFinal <= -1)
+                return new List<PolygonSelection>();
+
+
+            var posf = _posFinal;
+            var list = _finalSelections.GetRange(0, posf + 1);
+
+            var retList = new List<PolygonSelection>();
+            foreach (var pg in  list)
+            {
+                if (pg.Selections != null)
+                    retList.AddRange(pg.Selections);
+            }
+
+            return retList;
+        }
+
+
+        /// <summary>
+        /// Returns the groups up to and including the current position, as a new list that shares
+        /// the group objects. Undone groups are left out.
+        /// </summary>
+        public List<PolygonSelectionGroup> GetPolygonSelectionGroups()
+        {
+            if (_posFinal <= -1)
+                return new List<PolygonSelectionGroup>();
+
+            var posf = _posFinal;
+            return _finalSelections.GetRange(0, posf + 1);
+        }
+
+
+           
+        /// <summary>
+        /// Clears the history entirely, so neither Undo nor Redo can bring back earlier selections.
+        /// </summary>
+        public void Reset()
+        {
+            _posFinal = -1;
+            _finalSelections.Clear();
+        }
+    }
 }
