@@ -11,7 +11,7 @@ namespace DentalBaseDotNet
         public double Y;
         public double Z;
 
-        public Vec3(double x, double y, double z)
+        internal Vec3(double x, double y, double z)
         {
             X = x;
             Y = y;
@@ -51,24 +51,25 @@ namespace DentalBaseDotNet
     }
 
     /// <summary>
-    /// Axis-aligned box; the default value is the empty box.
+    /// Axis-aligned box; the default value is the empty box. The constructor is for the plug-ins that
+    /// set a scan volume.
     /// </summary>
     public struct ABox3
     {
         private readonly bool m_isSet;
-        public readonly Vec3 Min;
-        public readonly Vec3 Max;
+        private readonly Vec3 m_min;
+        private readonly Vec3 m_max;
 
         public ABox3(Vec3 min, Vec3 max)
         {
-            Min = min;
-            Max = max;
+            m_min = min;
+            m_max = max;
             m_isSet = true;
         }
 
         public bool IsEmpty => !m_isSet;
 
-        public Vec3 Center => new Vec3((Min.X + Max.X) / 2, (Min.Y + Max.Y) / 2, (Min.Z + Max.Z) / 2);
+        public Vec3 Center => new Vec3((m_min.X + m_max.X) / 2, (m_min.Y + m_max.Y) / 2, (m_min.Z + m_max.Z) / 2);
     }
 
     /// <summary>
