@@ -27,6 +27,7 @@ namespace DentalScanner
                 settingsTypes.Add(typeof(DentalScannerSettingsProviderBase));
             }
 
+            var settingFiles = BuildSettingFileList(baseDir, originalScannerName);
             foreach (var type in settingsTypes)
             {
                 DentalScannerSettingsProviderBase settingsInstance;
@@ -35,7 +36,7 @@ namespace DentalScanner
                     settingsInstance = (DentalScannerSettingsProviderBase)Activator.CreateInstance(type);
                     m_settingsMapping.Add(type, settingsInstance);
                 }
-                foreach (var settingFile in BuildSettingFileList(baseDir, originalScannerName))
+                foreach (var settingFile in settingFiles)
                 {
                     UpdateSettingsFromFile(settingsInstance, settingFile.Key, settingFile.Value);
                 }
