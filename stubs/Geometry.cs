@@ -22,7 +22,9 @@ namespace DentalBaseDotNet
         public static Vec3 AxisY => new Vec3(0, 1, 0);
         public static Vec3 AxisZ => new Vec3(0, 0, 1);
 
-        public bool isNaN_Or_Infinity => double.IsNaN(X + Y + Z) || double.IsInfinity(X + Y + Z);
+        public bool isNaN_Or_Infinity => !(IsFinite(X) && IsFinite(Y) && IsFinite(Z));
+
+        private static bool IsFinite(double d) => !double.IsNaN(d) && !double.IsInfinity(d);
 
         public bool isZeroVector => X == 0 && Y == 0 && Z == 0;
 
