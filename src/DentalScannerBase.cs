@@ -1544,22 +1544,19 @@ namespace DentalScanner
                 if (strategyForScanTypeOrStandard != null)
                 {
                     int rotX = strategyForScanTypeOrStandard.RotX; //rotation in degrees
-                    int num = strategyForScanTypeOrStandard.RotY;
+                    int rotY = strategyForScanTypeOrStandard.RotY;
                     int rotZ = strategyForScanTypeOrStandard.RotZ;
                     if (rotX != 0)
                     {
-                        Matrix4 a = Matrix4.Rotation(Vec3.AxisX, (float)((float)rotX / 180.0 * 3.14159274f));
-                        result = Matrix4.Identity * a;
+                        result *= Matrix4.Rotation(Vec3.AxisX, (float)(rotX / 180.0 * (float)Math.PI));
                     }
-                    if (num != 0)
+                    if (rotY != 0)
                     {
-                        Matrix4 b = Matrix4.Rotation(Vec3.AxisY, (float)((float)num / 180.0 * 3.14159274f));
-                        result *= b;
+                        result *= Matrix4.Rotation(Vec3.AxisY, (float)(rotY / 180.0 * (float)Math.PI));
                     }
                     if (rotZ != 0)
                     {
-                        Matrix4 b2 = Matrix4.Rotation(Vec3.AxisZ, (float)((float)rotZ / 180.0 * 3.14159274f));
-                        result *= b2;
+                        result *= Matrix4.Rotation(Vec3.AxisZ, (float)(rotZ / 180.0 * (float)Math.PI));
                     }
                 }
             }
