@@ -254,19 +254,18 @@ namespace DentalScanner
         public void UpdateRawModelColoring()
         {
             // recolor rawmodels
-            var raw_models = this.CurrentRawModels;
-            if (raw_models != null)
+            var rawModels = this.CurrentRawModels;
+            if (rawModels != null)
             {
-                for (int index = 0; index < raw_models.Count; ++index)
+                for (int index = 0; index < rawModels.Count; ++index)
                 {
                     if (UseRawModelColoring)
                     {
-                        System.Drawing.Color color_base_2 = CalculateRawModelColoring(index);
-                        raw_models[index].SetColorDiffuseAndSpecular(color_base_2);
+                        rawModels[index].SetColorDiffuseAndSpecular(CalculateRawModelColoring(index));
                     }
                     else
                     {
-                        SetRenderMaterial(raw_models[index]);
+                        SetRenderMaterial(rawModels[index]);
                     }
                 }
                 this.m_Viewer.EnforceDrawNow();
