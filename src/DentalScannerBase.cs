@@ -298,10 +298,9 @@ namespace DentalScanner
                 }
                 else
                 {
-                    Rect rect = Rect.Empty;
                     CameraMode cameraModeOld = m_cameraMode;
                     m_cameraMode = value;
-                    OnCameraModeSet(value, cameraModeOld, rect);
+                    OnCameraModeSet(value, cameraModeOld, Rect.Empty);
                 }
             }
         }
