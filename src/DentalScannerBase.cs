@@ -1642,10 +1642,10 @@ namespace DentalScanner
                     if (!File.Exists(filePath))
                     {
                         // fallback to .exe - in case a name was transported
-                        var filePathdotDll = Path.ChangeExtension(filePath, ".exe");
-                        if (File.Exists(filePathdotDll))
+                        var filePathdotExe = Path.ChangeExtension(filePath, ".exe");
+                        if (File.Exists(filePathdotExe))
                         {
-                            filePath = filePathdotDll;
+                            filePath = filePathdotExe;
                         }
                         else
                         {
