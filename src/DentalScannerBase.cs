@@ -1578,7 +1578,7 @@ namespace DentalScanner
                 m_settingsMapping.Add(tp, (DentalScannerSettingsProviderBase)Activator.CreateInstance(tp));
             }
 
-            return (T)(object)m_settingsMapping[tp];
+            return (T)m_settingsMapping[tp];
         }
 
         protected static void ResetSettings(DentalScannerSettingsProviderBase settingsInstance)
