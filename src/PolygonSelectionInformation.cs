@@ -100,8 +100,7 @@ namespace DentalScanner
                 return new List<PolygonSelection>();
 
 
-            var posf = _posFinal;
-            var list = _finalSelections.GetRange(0, posf + 1);
+            var list = _finalSelections.GetRange(0, _posFinal + 1);
 
             var retList = new List<PolygonSelection>();
             foreach (var pg in  list)
@@ -123,8 +122,7 @@ namespace DentalScanner
             if (_posFinal <= -1)
                 return new List<PolygonSelectionGroup>();
 
-            var posf = _posFinal;
-            return _finalSelections.GetRange(0, posf + 1);
+            return _finalSelections.GetRange(0, _posFinal + 1);
         }
 
 
