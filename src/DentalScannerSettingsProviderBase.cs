@@ -16,9 +16,7 @@ namespace DentalScanner
         {
             // On a 32-bit process the address space is small, so saving memory during meshing is
             // on by default.
-            var b = !ConfigBase.Is64Bit;
-
-            DentalScanner_SaveMemoryForMeshing = b;
+            DentalScanner_SaveMemoryForMeshing = !ConfigBase.Is64Bit;
 
         }
 
