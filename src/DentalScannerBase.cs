@@ -593,7 +593,7 @@ namespace DentalScanner
                 OnIsCameraPreviewActiveSet(value);
             }
         }
-        public unsafe bool ViewerForScannerRendering_AllowsCameraImageUpdateByTimerNow
+        public bool ViewerForScannerRendering_AllowsCameraImageUpdateByTimerNow
         {
             [return: MarshalAs(UnmanagedType.U1)]
             get
